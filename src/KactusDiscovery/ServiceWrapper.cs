@@ -1,0 +1,16 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+	/// Abre el canal net.tcp al servidor de aplicaciones Kactus (host, puerto) para el contrato T
+	public class ServiceWrapper<T>
+	{
+		public T Channel { get; private set; }
+
+		public ServiceWrapper(string pStHost, string pStPuerto)
+		{
+			string direccion = "net.tcp://" + pStHost + ":" + pStPuerto + "/" + typeof(T).Name.Substring(1);
+			Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(direccion)).CreateChannel();
+		}
+	}
+}
