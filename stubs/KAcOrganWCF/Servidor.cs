@@ -1,11 +1,14 @@
-// Stand-in for the Kactus application server: the net.tcp host (framing, binary session encoding), one Servicio a connection.
+// Stand-in for the Kactus application server: the net.tcp host (framing, TLS, binary session encoding), one Servicio a connection.
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
@@ -23,6 +26,7 @@ namespace KAcOrganWCF
 		readonly int inactivo;
 		readonly TextWriter log;
 		readonly SqliteConnection bd = new SqliteConnection("Data Source=:memory:");
+		readonly X509Certificate2 certificado = Certificado();
 
 		public int Puerto { get { return ((IPEndPoint)escucha.LocalEndpoint).Port; } }
 
@@ -61,10 +65,19 @@ namespace KAcOrganWCF
 				Servicio servicio = new Servicio(bd);
 				try
 				{
-					// preambulo: version 00 01 00, modo 01 02, via 02 tamaño texto, codificacion 03 08, fin 0C
+					// preambulo: version 00 01 00, modo 01 02, via 02 tamaño texto, codificacion 03 08, pedido de TLS 09 tamaño texto; luego, ya en TLS, fin 0C
 					red.ReadExactly(new byte[6]);
 					red.ReadExactly(new byte[LeerTamano(red)]);
-					red.ReadExactly(new byte[3]);
+					byte[] codificacion = new byte[3];
+					red.ReadExactly(codificacion);
+					if (codificacion[2] != 0x09)
+						return;
+					red.ReadExactly(new byte[LeerTamano(red)]);
+					red.WriteByte(0x0A);
+					SslStream tls = new SslStream(red);
+					tls.AuthenticateAsServer(certificado);
+					red = tls;
+					red.ReadExactly(new byte[1]);
 					red.WriteByte(0x0B);
 					while (red.ReadByte() == 0x06)
 					{
@@ -88,6 +101,29 @@ namespace KAcOrganWCF
 				{
 					// sesion inactiva o cerrada por el cliente
 				}
+			}
+		}
+
+		// Certificado propio para localhost y 127.0.0.1, creado la primera vez y confiado por el usuario de esta maquina, para que el cliente lo valide
+		static X509Certificate2 Certificado()
+		{
+			using (X509Store propios = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+			using (X509Store confiables = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+			{
+				propios.Open(OpenFlags.ReadWrite);
+				X509Certificate2 certificado = propios.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, "CN=KAcOrganWCF", false).FirstOrDefault(c => c.HasPrivateKey);
+				if (certificado != null)
+					return certificado;
+				CertificateRequest pedido = new CertificateRequest("CN=KAcOrganWCF", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				SubjectAlternativeNameBuilder nombres = new SubjectAlternativeNameBuilder();
+				nombres.AddDnsName("localhost");
+				nombres.AddDnsName("127.0.0.1");
+				pedido.CertificateExtensions.Add(nombres.Build());
+				certificado = pedido.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(10));
+				propios.Add(certificado);
+				confiables.Open(OpenFlags.ReadWrite);
+				confiables.Add(X509CertificateLoader.LoadCertificate(certificado.RawData));
+				return certificado;
 			}
 		}
 
