@@ -8,7 +8,7 @@ namespace KAcOrganBD
 	[Guid("D2E4E05B-E3DF-4E33-BD9F-2C56AC0368F6")]
 	public interface IKAcOrgan
 	{
-		void Set_Appserver (string valueA,string valueB);
+		void Set_Appserver (string pStHost,string pStPuerto);
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
 		int Generic( Object pDataIN, out Object pDataOUT );

@@ -14,26 +14,26 @@ namespace KAcOrganBD
 		Object g_data_in;
 		Object g_data_out;
 		string g_Txterror;
-		string g_valueA;
-		string g_valueB;
+		string g_StHost;
+		string g_StPuerto;
 		string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 		public KAcOrgan() { }
 
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_StHost, g_StPuerto);
 			if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
 			{
 				throw (new System.Runtime.InteropServices.COMException(g_Txterror.ToString()));
 			}
 		}
 		
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string pStHost, string pStPuerto)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
-			com = (new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcOrganWCF>(valueA, valueB)).Channel;
+			g_StHost = pStHost;
+			g_StPuerto = pStPuerto;
+			com = (new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcOrganWCF>(pStHost, pStPuerto)).Channel;
 		}
 		private void OnChannelFaulted(object sender, EventArgs e)
 		{
