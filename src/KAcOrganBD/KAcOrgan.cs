@@ -60,7 +60,7 @@ namespace KAcOrganBD
 			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
-				object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
+				object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
 				if (resultado == null)
 					return DBNull.Value;
@@ -70,7 +70,7 @@ namespace KAcOrganBD
 			catch (System.TimeoutException)
 			{
 				InicializaServer();
-				object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); ;
+				object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
 				if (resultado == null)
 					return DBNull.Value;
